@@ -112,7 +112,7 @@ namespace Greek
                 // The name is built from the folder, a resource prefix, today's date in
                 // YyyyMmddDateString form and a resource extension. Two runs on the same day
                 // produce the same name.
-                lcOutfilename = lcFilepath + "\\" +
+                lcOutfilename = lcFilepath + Path.DirectorySeparatorChar +
                                 LanguageResource.GetApplicationString("msg_common_lc", "msg_common_ctlclient") +
                                 DateTime.Now.ToString(DataTypeFormats.YyyyMmddDateString) + "." + LanguageResource.GetApplicationString("msg_common_lc", "msg_common_exe");
 
@@ -191,12 +191,13 @@ namespace Greek
                 int lnLinetoreport = 0;
 
                 // lnLinetoreport stays 0 unless FindLineNumber matches somewhere after position 0
-                // of the stack trace. It is then taken from the text that follows LineTxt.
+                // of the stack trace. It is then taken from the text that follows the last LineTxt,
+                // which belongs to this method, the last frame of its own trace.
                 if (Regex.IsMatch(foErr.StackTrace, BusinessLogicLayer.FindLineNumber) == true)
                 {
                     if (Regex.Match(foErr.StackTrace, BusinessLogicLayer.FindLineNumber).Index > 0)
                     {
-                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.IndexOf(BusinessLogicLayer.LineTxt, 0) + 6));
+                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.LastIndexOf(BusinessLogicLayer.LineTxt) + 6));
                     }
                 }
 
@@ -227,10 +228,10 @@ namespace Greek
             finally
             {
                 // This finally block runs on every path out of the try, including the early
-                // returns above. It disposes the adapter and the connection and sets both fields
-                // on loLdcommon to null. A caller must therefore assign and open a new gcConn
+                // returns above. It disposes the adapter, where one was made, and the connection
+                // and sets both fields on loLdcommon to null. A caller must therefore assign and open a new gcConn
                 // before the next export.
-                loLdcommon.moDataadapter.Dispose();
+                if (loLdcommon.moDataadapter != null) loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
@@ -353,7 +354,7 @@ namespace Greek
                 lcOutfilename = string.Empty;
                 // The user id is part of the file name, so two users exporting on the same day get
                 // separate files. A null gcUserid throws here.
-                lcOutfilename = lcFilepath + "\\" +
+                lcOutfilename = lcFilepath + Path.DirectorySeparatorChar +
                                 LanguageResource.GetApplicationString("msg_common_lc", "msg_common_AXIEXC") + loLdcommon.gcUserid.Trim() + "_" +
                                 DateTime.Now.ToString(DataTypeFormats.YyyyMmddDateString) + "." + LanguageResource.GetApplicationString("msg_common_lc", "msg_common_txt");
 				
@@ -649,7 +650,7 @@ namespace Greek
                 {
                     if(Regex.Match(foErr.StackTrace, BusinessLogicLayer.FindLineNumber).Index > 0)
                     {
-                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.IndexOf(BusinessLogicLayer.LineTxt, 0) + 6));
+                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.LastIndexOf(BusinessLogicLayer.LineTxt) + 6));
                     }
                 }
 				
@@ -673,7 +674,7 @@ namespace Greek
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                if (loLdcommon.moDataadapter != null) loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;
@@ -797,7 +798,7 @@ namespace Greek
                 // The name combines the XELAT resource prefix, the user id, "_", today's date and
                 // the txt resource extension. A rerun on the same day by the same user overwrites
                 // the file.
-                lcOutfilename = lcFilepath + "\\" +
+                lcOutfilename = lcFilepath + Path.DirectorySeparatorChar +
                                 LanguageResource.GetApplicationString("msg_common_lc", "msg_common_XELAT") + loLdcommon.gcUserid.Trim() + "_" +
                                 DateTime.Now.ToString(DataTypeFormats.YyyyMmddDateString) + "." + LanguageResource.GetApplicationString("msg_common_lc", "msg_common_txt");
 				
@@ -1129,7 +1130,7 @@ namespace Greek
                 {
                     if(Regex.Match(foErr.StackTrace, BusinessLogicLayer.FindLineNumber).Index > 0)
                     {
-                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.IndexOf(BusinessLogicLayer.LineTxt, 0) + 6));
+                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.LastIndexOf(BusinessLogicLayer.LineTxt) + 6));
                     }
                 }
 				
