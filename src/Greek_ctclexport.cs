@@ -229,8 +229,8 @@ namespace Greek
             {
                 // This finally block runs on every path out of the try, including the early
                 // returns above. It disposes the adapter, where one was made, and the connection
-                // and sets both fields on loLdcommon to null. A caller must therefore assign and open a new gcConn
-                // before the next export.
+                // and sets both fields on loLdcommon to null. A caller must therefore assign and
+                // open a new gcConn before the next export.
                 if (loLdcommon.moDataadapter != null) loLdcommon.moDataadapter.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
