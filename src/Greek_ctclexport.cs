@@ -963,7 +963,8 @@ namespace Greek
                     }
                     lcSourceStatement = lcSourceStatement + " UNION   ";
                 }
-                // The final CTE branch has no TRADING_ID or date condition. "1 = 1" lets every
+                // The final CTE branch has no TRADING_ID condition. It takes the date range as the
+                // blocks above do, as it admits every client of the firms. "1 = 1" lets every
                 // later condition start with AND.
                 lcSourceStatement = lcSourceStatement + "SELECT INVCLIENT.FIRM_NUMBER, INVCLIENT.CLIENT_CODE " +
                                     "FROM INVCLIENT " +
@@ -972,6 +973,11 @@ namespace Greek
                     lcSourceStatement = lcSourceStatement + "AND INVCLIENT.FIRM_NUMBER IN (" + loLdcommon.gcFirmnumber + ")";
                 else
                     lcSourceStatement = lcSourceStatement + "AND INVCLIENT.FIRM_NUMBER IN (" + tcFirmfilter.Replace("'", "") + ") ";
+                if (tnTimeselection == 1 && tnOnlymodified == 1)
+                {
+                    lcSourceStatement = lcSourceStatement + " AND INVCLIENT.SYSTEMDATE >= TO_DATE('" + tdStartdate.ToString(DataTypeFormats.OliviaDateFormat) + "','" + DataTypeFormats.OracleDateMask + "') ";
+                    lcSourceStatement = lcSourceStatement + " AND INVCLIENT.SYSTEMDATE <= TO_DATE('" + tdEnddate.ToString(DataTypeFormats.OliviaDateFormat) + "','" + DataTypeFormats.OracleDateMask + "') ";
+                }
 
                 // CO_FLAG becomes 'CO' only when INVCLIENT.CO_FLAG is 1. Any other value,
                 // including null, gives 'NA'. PATH_ID is the constant '00000' on every row.
@@ -1078,8 +1084,7 @@ namespace Greek
                 {
                     // Data lines are written only when tcVersionnumber, trimmed, equals the
                     // msg_common_22 resource text. For any other version the file contains only
-                    // the header. lnLinewritten still counts every row, so the statistics report
-                    // the row count as lines written.
+                    // the header. lnLinewritten counts only the data lines written.
                     if (tcVersionnumber.Trim() == LanguageResource.GetApplicationString("msg_common_newxli", "msg_common_22"))
                     {
                         // The fields follow the 13 header columns, each closed by ";".
@@ -1100,8 +1105,8 @@ namespace Greek
                                                         ";" + Convert.ToString(loDataTable.Rows[lnCounter]["ADDRESS1"]).Trim() +
                                                         ";;;" + Convert.ToString(loDataTable.Rows[lnCounter]["SETTING1"]).PadRight(50, ' ').Substring(0, 50).Trim() +
                                                         ";");
+                        lnLinewritten ++;
                     }
-                    lnLinewritten ++;
                 }
 				
                 //close the stream output

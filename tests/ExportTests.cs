@@ -193,7 +193,7 @@ namespace Greek.Tests
         }
 
         [Fact]
-        public void ClientexportenabledFiltersByPatternAndActivityCutsSetting1AndWritesDataOnlyForItsVersion()
+        public void ClientexportenabledFiltersByPatternActivityAndModifiedDatesCutsSetting1AndWritesDataOnlyForItsVersion()
         {
             Client(201, "C1", "1", new string('a', 49) + " " + new string('b', 10));
             Client(201, "C11", "0", "inactive");
@@ -206,6 +206,10 @@ namespace Greek.Tests
             DataTable loTable = moExport.Clientexportenabled(mcFolder, Ld("201"), 1, null, 0, string.Empty, out lcFile, "21", 0, DateTime.Now, DateTime.Now, 0);
             Assert.Equal(new[] { mcClientHeader }, File.ReadAllLines(lcFile));
             Assert.Equal(3, loTable.Rows.Count);
+
+            Exec("UPDATE INVCLIENT SET SYSTEMDATE = '2025-01-10 10:00:00' WHERE CLIENT_CODE = 'D1'");
+            loTable = moExport.Clientexportenabled(mcFolder, Ld("201"), 1, null, 0, string.Empty, out lcFile, "21", 1, new DateTime(2026, 1, 1), new DateTime(2026, 2, 1), 1);
+            Assert.Equal(new[] { "C1", "C11" }, loTable.Rows.Cast<DataRow>().Select(loRow => Convert.ToString(loRow["CLIENT_CODE"])));
         }
 
         [Fact]
