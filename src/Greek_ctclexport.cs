@@ -79,7 +79,7 @@ namespace Greek
                         // creation fails, the method logs the error with an empty firm and
                         // MessageTitle in place of the user, closes the connection and returns
                         // null.
-                        DirectoryInfo moDirinfo = Directory.CreateDirectory(lcFilepath);
+                        Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception foErr1)
                     {
@@ -139,7 +139,7 @@ namespace Greek
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSourceStatement, loLdcommon.gcConn);
 
-                int lnTempcounter = loLdcommon.moDataadapter.Fill(lodataTable);
+                loLdcommon.moDataadapter.Fill(lodataTable);
 
                 // StreamWriter(string) creates the file or overwrites an existing one, so a second
                 // run on the same day replaces the first file.
@@ -172,7 +172,7 @@ namespace Greek
                 // the close before this call. The record stores "path,version" as one text field.
                 // It holds the row count as the total and the data lines as written; the header
                 // line is not counted.
-                String lcWriteumport = loLdcommon.setUserImportFilesstat(DateTime.Now, LanguageResource.GetApplicationString("app_common_importfunctiondescription", "app_common_exportctclclient"), lcOutfilename.Trim() + "," + tcVersionnumber.Trim(), string.Empty, string.Empty, 0, lnRetValueTotal, lnLinewritten, new FileInfo(lcOutfilename).Length, File.GetLastWriteTime(lcOutfilename), 0, 0);
+                loLdcommon.setUserImportFilesstat(DateTime.Now, LanguageResource.GetApplicationString("app_common_importfunctiondescription", "app_common_exportctclclient"), lcOutfilename.Trim() + "," + tcVersionnumber.Trim(), string.Empty, string.Empty, 0, lnRetValueTotal, lnLinewritten, new FileInfo(lcOutfilename).Length, File.GetLastWriteTime(lcOutfilename), 0, 0);
 
                 tcProductfile = lcOutfilename;
                 // On success gcErrormessage holds the record count message rather than an error.
@@ -300,7 +300,7 @@ namespace Greek
                 {
                     try
                     {
-                        DirectoryInfo loDirinfo = Directory.CreateDirectory(lcFilepath);
+                        Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception foErr1)
                     {
@@ -575,7 +575,7 @@ namespace Greek
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSourceStatement, loLdcommon.gcConn);
 
-                int lnTempcounter = loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
 
                 loStreamwriter = new StreamWriter(lcOutfilename);
 
@@ -628,7 +628,7 @@ namespace Greek
 
                 // Unlike the other exports, this statistics record uses a fixed description text
                 // instead of a language resource.
-                string pcRegCode = loLdcommon.setUserImportFilesstat(DateTime.Now, "export Invexchangeenabled", lcOutfilename.Trim() + "," + tcVersionnumber.Trim(), string.Empty, string.Empty, 0, lnRetValueTotal, lnLinewritten, new FileInfo(lcOutfilename).Length, File.GetLastWriteTime(lcOutfilename), 0, 0);
+                loLdcommon.setUserImportFilesstat(DateTime.Now, "export Invexchangeenabled", lcOutfilename.Trim() + "," + tcVersionnumber.Trim(), string.Empty, string.Empty, 0, lnRetValueTotal, lnLinewritten, new FileInfo(lcOutfilename).Length, File.GetLastWriteTime(lcOutfilename), 0, 0);
 
                 loLdcommon.gcErrormessage =  LanguageResource.GetApplicationString("app_common_numberofrecordsaffected", "app_common_numberofrecordsaffected1")  +" "+ loDataTable.Rows.Count.ToString();
 
@@ -745,7 +745,7 @@ namespace Greek
                 {
                     try
                     {
-                        DirectoryInfo loDirinfo = Directory.CreateDirectory(lcFilepath);
+                        Directory.CreateDirectory(lcFilepath);
                     }
                     catch (Exception foErr1)
                     {
@@ -816,7 +816,6 @@ namespace Greek
                 // after the if.
                 if (tnOnlymodified == 1)
                 {
-                    string[] laBlockfirms = null;
                     lcSourceStatement = lcSourceStatement + "SELECT INVCLIENT.FIRM_NUMBER, INVCLIENT.CLIENT_CODE " +
                                         "FROM INVCLIENT " +
                                         "WHERE INVCLIENT.TRADING_ID = 'SYSTEM' AND INVCLIENT.FIRM_NUMBER = 201 ";
@@ -1070,7 +1069,7 @@ namespace Greek
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(new OracleParameter("CLIENTLIKE", (object)tcClientlike ?? DBNull.Value));
                 }
 
-                int lnTempcounter=loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
 
                 loStreamwriter = new StreamWriter(lcOutfilename);
 
@@ -1116,7 +1115,7 @@ namespace Greek
 
                 tcProductfile = lcOutfilename;
 
-                String lcWriteumport = loLdcommon.setUserImportFilesstat(DateTime.Now, LanguageResource.GetApplicationString("app_common_importfunctiondescription", "app_common_exportctclclient"), lcOutfilename.Trim() + "," + tcVersionnumber.Trim(), string.Empty, string.Empty, 0, lnRetValueTotal, lnLinewritten, new FileInfo(lcOutfilename).Length, File.GetLastWriteTime(lcOutfilename), 0, 0);
+                loLdcommon.setUserImportFilesstat(DateTime.Now, LanguageResource.GetApplicationString("app_common_importfunctiondescription", "app_common_exportctclclient"), lcOutfilename.Trim() + "," + tcVersionnumber.Trim(), string.Empty, string.Empty, 0, lnRetValueTotal, lnLinewritten, new FileInfo(lcOutfilename).Length, File.GetLastWriteTime(lcOutfilename), 0, 0);
 
                 loLdcommon.gcErrormessage =  LanguageResource.GetApplicationString("app_common_numberofrecordsaffected", "app_common_numberofrecordsaffected1")  +" "+ loDataTable.Rows.Count.ToString();
 
