@@ -584,24 +584,24 @@ namespace Greek
 				
                 long lnRetValueTotal = loDataTable.Rows.Count;
                 long lnLinewritten = 0;
-                string lcTempprovider = string.Empty;
+                string lcLastfirmnumber = string.Empty;
                 //write every line
                 for(int lnCounter=0;lnCounter<=loDataTable.Rows.Count-1;lnCounter++)
                 {
                     // A group line "<firm> _" is written whenever the firm number changes, before
                     // that firm's first row. For example, rows (201,A), (201,B), (211,C) produce
-                    // "201 _", "201 A;", "201 B;", "211 _", "211 C;". lcTempprovider holds the
+                    // "201 _", "201 A;", "201 B;", "211 _", "211 C;". lcLastfirmnumber holds the
                     // firm number of the last group line written.
-                    if (lcTempprovider != Convert.ToString(loDataTable.Rows[lnCounter]["FIRM_NUMBER"]))
+                    if (lcLastfirmnumber != Convert.ToString(loDataTable.Rows[lnCounter]["FIRM_NUMBER"]))
                     {
                         // A row with an empty or null firm number gets no group line and does not
-                        // update lcTempprovider. Its data line starts with a space, for example "
+                        // update lcLastfirmnumber. Its data line starts with a space, for example "
                         // B1;".
                         if (!string.IsNullOrEmpty(Convert.ToString(loDataTable.Rows[lnCounter]["FIRM_NUMBER"])))
                         {
                             loStreamwriter.WriteLine(Convert.ToString(loDataTable.Rows[lnCounter]["FIRM_NUMBER"]).Trim() + " _");
                             lnLinewritten++;
-                            lcTempprovider = Convert.ToString(loDataTable.Rows[lnCounter]["FIRM_NUMBER"]);
+                            lcLastfirmnumber = Convert.ToString(loDataTable.Rows[lnCounter]["FIRM_NUMBER"]);
                         }
                     }
                     // Each data line is the trimmed firm number, one space, the trimmed broker
@@ -612,7 +612,7 @@ namespace Greek
                 }
 				
                 //write the line
-                if (loDataTable.Rows.Count > 0 && lcTempprovider != Convert.ToString(loDataTable.Rows[loDataTable.Rows.Count - 1]["FIRM_NUMBER"]))
+                if (loDataTable.Rows.Count > 0 && lcLastfirmnumber != Convert.ToString(loDataTable.Rows[loDataTable.Rows.Count - 1]["FIRM_NUMBER"]))
                 {
                     if (!string.IsNullOrEmpty(Convert.ToString(loDataTable.Rows[loDataTable.Rows.Count - 1]["FIRM_NUMBER"])))
                     {
