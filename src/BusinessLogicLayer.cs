@@ -6,7 +6,7 @@ namespace BLL
     public static class BusinessLogicLayer
     {
         // The line part of a stack trace frame, such as ":line 123". LineTxt is the text before
-        // the number; it is six characters long.
+        // the number.
         public const string FindLineNumber = @":line \d+";
         public const string LineTxt = ":line ";
 

@@ -89,7 +89,7 @@ namespace Greek
                         {
                             if (Regex.Match(foErr1.StackTrace, BusinessLogicLayer.FindLineNumber).Index > 0)
                             {
-                                lcStackTrace = Convert.ToString(foErr1.StackTrace.Substring(foErr1.StackTrace.IndexOf(BusinessLogicLayer.LineTxt, 0) + 6));
+                                lcStackTrace = foErr1.StackTrace.Substring(foErr1.StackTrace.IndexOf(BusinessLogicLayer.LineTxt, 0) + BusinessLogicLayer.LineTxt.Length);
                             }
                         }
 
@@ -197,7 +197,7 @@ namespace Greek
                 {
                     if (Regex.Match(foErr.StackTrace, BusinessLogicLayer.FindLineNumber).Index > 0)
                     {
-                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.LastIndexOf(BusinessLogicLayer.LineTxt) + 6));
+                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.LastIndexOf(BusinessLogicLayer.LineTxt) + BusinessLogicLayer.LineTxt.Length));
                     }
                 }
 
@@ -310,7 +310,7 @@ namespace Greek
                         {
                             if (Regex.Match(foErr1.StackTrace, BusinessLogicLayer.FindLineNumber).Index > 0)
                             {
-                                lcStackTrace = Convert.ToString(foErr1.StackTrace.Substring(foErr1.StackTrace.IndexOf(BusinessLogicLayer.LineTxt, 0) + 6));
+                                lcStackTrace = foErr1.StackTrace.Substring(foErr1.StackTrace.IndexOf(BusinessLogicLayer.LineTxt, 0) + BusinessLogicLayer.LineTxt.Length);
                             }
                         }
 
@@ -650,7 +650,7 @@ namespace Greek
                 {
                     if(Regex.Match(foErr.StackTrace, BusinessLogicLayer.FindLineNumber).Index > 0)
                     {
-                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.LastIndexOf(BusinessLogicLayer.LineTxt) + 6));
+                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.LastIndexOf(BusinessLogicLayer.LineTxt) + BusinessLogicLayer.LineTxt.Length));
                     }
                 }
 				
@@ -755,7 +755,7 @@ namespace Greek
                         {
                             if (Regex.Match(foErr1.StackTrace, BusinessLogicLayer.FindLineNumber).Index > 0)
                             {
-                                lcStackTrace = Convert.ToString(foErr1.StackTrace.Substring(foErr1.StackTrace.IndexOf(BusinessLogicLayer.LineTxt, 0) + 6));
+                                lcStackTrace = foErr1.StackTrace.Substring(foErr1.StackTrace.IndexOf(BusinessLogicLayer.LineTxt, 0) + BusinessLogicLayer.LineTxt.Length);
                             }
                         }
 
@@ -1134,7 +1134,7 @@ namespace Greek
                 {
                     if(Regex.Match(foErr.StackTrace, BusinessLogicLayer.FindLineNumber).Index > 0)
                     {
-                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.LastIndexOf(BusinessLogicLayer.LineTxt) + 6));
+                        lnLinetoreport = Convert.ToInt32(foErr.StackTrace.Substring(foErr.StackTrace.LastIndexOf(BusinessLogicLayer.LineTxt) + BusinessLogicLayer.LineTxt.Length));
                     }
                 }
 				
